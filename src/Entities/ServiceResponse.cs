@@ -1,0 +1,25 @@
+using AutoMapper;
+using RalreRix.DataContracts;
+
+namespace RalreRix.Entities
+{
+    /// <summary>
+    /// Result of an operation that can be turned into a contract for a reply.
+    /// </summary>
+    public class ServiceResponse
+    {
+        public bool Success { get; set; }
+        public string ErrorMessage { get; set; }
+        /// <summary>
+        /// Registers the map on every call, then copies Success and ErrorMessage into a new
+        /// contract.
+        /// </summary>
+        public ServiceResponseContract ToContract()
+        {
+            Mapper.CreateMap<ServiceResponse, ServiceResponseContract>();
+            ServiceResponseContract response = Mapper.Map<ServiceResponse, ServiceResponseContract>(this);
+
+            return response;
+        }
+    }
+}
