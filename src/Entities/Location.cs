@@ -22,13 +22,13 @@ namespace RalreRix.Entities
         public long DateTime;
         
         /// <summary>
-        /// Registers the map again on every call through AutoMapper's static API, then copies the
-        /// values into a new contract.
+        /// Configures a new AutoMapper mapper on every call, then copies the values into a new
+        /// contract.
         /// </summary>
         public LocationContract ToContract()
         {
-            Mapper.CreateMap<Location, LocationContract>();
-            LocationContract contract = Mapper.Map<Location, LocationContract>(this);
+            IMapper mapper = new MapperConfiguration(cfg => cfg.CreateMap<Location, LocationContract>()).CreateMapper();
+            LocationContract contract = mapper.Map<Location, LocationContract>(this);
 
             return contract;
         }

@@ -11,13 +11,13 @@ namespace RalreRix.Entities
         public bool Success { get; set; }
         public string ErrorMessage { get; set; }
         /// <summary>
-        /// Registers the map on every call, then copies Success and ErrorMessage into a new
+        /// Configures a new mapper on every call, then copies Success and ErrorMessage into a new
         /// contract.
         /// </summary>
         public ServiceResponseContract ToContract()
         {
-            Mapper.CreateMap<ServiceResponse, ServiceResponseContract>();
-            ServiceResponseContract response = Mapper.Map<ServiceResponse, ServiceResponseContract>(this);
+            IMapper mapper = new MapperConfiguration(cfg => cfg.CreateMap<ServiceResponse, ServiceResponseContract>()).CreateMapper();
+            ServiceResponseContract response = mapper.Map<ServiceResponse, ServiceResponseContract>(this);
 
             return response;
         }

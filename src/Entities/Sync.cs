@@ -51,12 +51,12 @@ namespace RalreRix.Entities
         public string SerializedEntityToSync { get; set; }
 
         /// <summary>
-        /// Registers the map on every call, then copies every member into a new contract.
+        /// Configures a new mapper on every call, then copies every member into a new contract.
         /// </summary>
         public SyncContract ToContract()
         {
-            Mapper.CreateMap<Sync, SyncContract>();
-            SyncContract contract = Mapper.Map<Sync, SyncContract>(this);
+            IMapper mapper = new MapperConfiguration(cfg => cfg.CreateMap<Sync, SyncContract>()).CreateMapper();
+            SyncContract contract = mapper.Map<Sync, SyncContract>(this);
 
             return contract;
         }

@@ -87,11 +87,11 @@ namespace RalreRix.ServerDatabase
         /// <returns>The ServerResponse indicating whether the save operation was successfull.</returns>
         public ServiceResponse SaveEntity<T>(string serviceUrl, T entity, string token)
         {
-            // The map is re-registered on every call through AutoMapper's static configuration;
-            // every method returning ServiceResponse does the same before mapping.
-            Mapper.CreateMap<ServiceResponseContract, ServiceResponse>();
+            // A mapper is configured anew on every call; every method returning ServiceResponse
+            // does the same before mapping.
+            IMapper mapper = new MapperConfiguration(cfg => cfg.CreateMap<ServiceResponseContract, ServiceResponse>()).CreateMapper();
             ServiceResponseContract contract = WebHelper.DoJsonPostRequest<T, ServiceResponseContract>(serviceUrl, entity, "AuthenticationToken", token);
-            return Mapper.Map<ServiceResponseContract, ServiceResponse>(contract);
+            return mapper.Map<ServiceResponseContract, ServiceResponse>(contract);
         }
 
         /// <summary>
@@ -104,9 +104,9 @@ namespace RalreRix.ServerDatabase
         /// <returns>The ServerResponse indicating whether the dele operation was successfull.</returns>
         public ServiceResponse DeleteEntity<T>(string serviceUrl, T entity, string token)
         {
-            Mapper.CreateMap<ServiceResponseContract, ServiceResponse>();
+            IMapper mapper = new MapperConfiguration(cfg => cfg.CreateMap<ServiceResponseContract, ServiceResponse>()).CreateMapper();
             ServiceResponseContract contract = WebHelper.DoJsonPostRequest<T, ServiceResponseContract>(serviceUrl, entity, "AuthenticationToken", token);
-            return Mapper.Map<ServiceResponseContract, ServiceResponse>(contract);
+            return mapper.Map<ServiceResponseContract, ServiceResponse>(contract);
         }
 
         /// <summary>
@@ -164,14 +164,14 @@ namespace RalreRix.ServerDatabase
         {
             // Saves and deletes sent with this token after this call belong to the server
             // transaction until CommitTransaction.
-            Mapper.CreateMap<ServiceResponseContract, ServiceResponse>();
+            IMapper mapper = new MapperConfiguration(cfg => cfg.CreateMap<ServiceResponseContract, ServiceResponse>()).CreateMapper();
             ServiceResponseContract contract = WebHelper.DoJsonPostRequest<object, ServiceResponseContract>(
                 serviceUrl
                 , null
                 , "AuthenticationToken"
                 , token);
 
-            return Mapper.Map<ServiceResponseContract, ServiceResponse>(contract);
+            return mapper.Map<ServiceResponseContract, ServiceResponse>(contract);
         }
         
         /// <summary>
@@ -182,13 +182,13 @@ namespace RalreRix.ServerDatabase
         /// <returns>Returns a ServiceResponse indicating whether commit was successful.</returns>
         public ServiceResponse CommitTransaction(string serviceUrl, string token)
         {
-            Mapper.CreateMap<ServiceResponseContract, ServiceResponse>();
+            IMapper mapper = new MapperConfiguration(cfg => cfg.CreateMap<ServiceResponseContract, ServiceResponse>()).CreateMapper();
             var contract = WebHelper.DoJsonPostRequest<object, ServiceResponseContract>(serviceUrl
                 , null
                 , "AuthenticationToken"
                 , token
                 );
-            return Mapper.Map<ServiceResponseContract, ServiceResponse>(contract);
+            return mapper.Map<ServiceResponseContract, ServiceResponse>(contract);
         }
     }
 }

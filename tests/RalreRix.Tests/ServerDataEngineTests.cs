@@ -1,0 +1,30 @@
+using System.Net;
+using System.Net.Sockets;
+using RalreRix.ServerDatabase;
+using Xunit;
+
+namespace RalreRix.Tests
+{
+    public class ServerDataEngineTests
+    {
+        [Fact]
+        public void FailuresSetLastExceptionAndReturnNothing()
+        {
+            // No SQL Server can be had here: the engine points at a port on this machine where nothing listens.
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            ServerDataEngine engine = new ServerDataEngine { Server = "127.0.0.1," + port, DatabaseName = "Central", UserName = "sa", Password = "x" };
+
+            Assert.Null(engine.GetDataTable("SELECT 1", null));
+            Assert.NotNull(engine.LastException);
+            engine.LastException = null;
+            Assert.Equal(0, engine.ExecuteNonQuery("DELETE FROM Customer", null));
+            Assert.NotNull(engine.LastException);
+            engine.LastException = null;
+            Assert.Null(engine.ExecuteScalar("SELECT 1", null));
+            Assert.NotNull(engine.LastException);
+        }
+    }
+}
