@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using RalreRix.ServerDatabase;
 using Xunit;
 
@@ -11,11 +9,7 @@ namespace RalreRix.Tests
         public void FailuresSetLastExceptionAndReturnNothing()
         {
             // No SQL Server can be had here: the engine points at a port on this machine where nothing listens.
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            ServerDataEngine engine = new ServerDataEngine { Server = "127.0.0.1," + port, DatabaseName = "Central", UserName = "sa", Password = "x" };
+            ServerDataEngine engine = new ServerDataEngine { Server = "127.0.0.1," + ServerDBHelperTests.FreePort(), DatabaseName = "Central", UserName = "sa", Password = "x" };
 
             Assert.Null(engine.GetDataTable("SELECT 1", null));
             Assert.NotNull(engine.LastException);
