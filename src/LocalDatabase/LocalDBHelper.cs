@@ -240,9 +240,11 @@ namespace RalreRix.LocalDatabase
                         if (query.GenerateSync == true)
                         {
                             SQLiteQuery syncQuery = LocalQueryGenerator.GenerateSyncQuery(query.ActionTable, query.ActionColumn, query.ActionValue, query.ActionType);
-                            SQLiteCommand syncCmd = new SQLiteCommand(syncQuery.Command, conn);
-                            AddParameters(syncCmd, syncQuery.Parameters);
-                            syncCmd.ExecuteNonQuery();
+                            using (SQLiteCommand syncCmd = new SQLiteCommand(syncQuery.Command, conn))
+                            {
+                                AddParameters(syncCmd, syncQuery.Parameters);
+                                syncCmd.ExecuteNonQuery();
+                            }
                         }
                     }
                     catch (Exception sqLiteException)
@@ -275,9 +277,11 @@ namespace RalreRix.LocalDatabase
                         if (query.GenerateSync == true)
                         {
                             SQLiteQuery syncQuery = LocalQueryGenerator.GenerateSyncQuery(query.ActionTable, query.ActionColumn, query.ActionValue, query.ActionType);
-                            SQLiteCommand syncCmd = new SQLiteCommand(syncQuery.Command, conn);
-                            AddParameters(syncCmd, syncQuery.Parameters);
-                            syncCmd.ExecuteNonQuery();
+                            using (SQLiteCommand syncCmd = new SQLiteCommand(syncQuery.Command, conn))
+                            {
+                                AddParameters(syncCmd, syncQuery.Parameters);
+                                syncCmd.ExecuteNonQuery();
+                            }
                         }
                     }
                     catch (Exception sqLiteException)
@@ -444,10 +448,11 @@ namespace RalreRix.LocalDatabase
 
                         transaction = conn.BeginTransaction();
 
-                        // cmd and syncCmd are replaced on each pass, and only the last of each is
-                        // disposed.
+                        // cmd and syncCmd are replaced on each pass, so the one before is disposed
+                        // first; the finally disposes the last of each.
                         foreach (SQLiteQuery query in queries)
                         {
+                            if (cmd != null) { cmd.Dispose(); }
                             cmd = new SQLiteCommand(query.Command, conn);
                             AddParameters(cmd, query.Parameters);
 
@@ -456,6 +461,7 @@ namespace RalreRix.LocalDatabase
                             if (query.GenerateSync == true)
                             {
                                 syncQuery = LocalQueryGenerator.GenerateSyncQuery(query.ActionTable, query.ActionColumn, query.ActionValue, query.ActionType);
+                                if (syncCmd != null) { syncCmd.Dispose(); }
                                 syncCmd = new SQLiteCommand(syncQuery.Command, conn);
                                 AddParameters(syncCmd, syncQuery.Parameters);
 
