@@ -330,7 +330,7 @@ namespace RalreRix.LocalDatabase
         /// </summary>
         public List<T> SelectEntityList<T>(SQLiteQuery query)
         {
-            T type = default(T);
+            T entity = default(T);
             List<T> entityList = new List<T>();
 
             using (SQLiteConnection conn = new SQLiteConnection(ConnectionString))
@@ -347,18 +347,18 @@ namespace RalreRix.LocalDatabase
                         while (r.Read())
                         {
                             // T needs a public parameterless constructor.
-                            type = Activator.CreateInstance<T>();
+                            entity = Activator.CreateInstance<T>();
 
                             for (int fld = 0; fld < r.FieldCount; fld++)
                             {
-                                PropertyInfo prop = type.GetType().GetProperty(r.GetName(fld));
+                                PropertyInfo prop = entity.GetType().GetProperty(r.GetName(fld));
 
                                 try
                                 {
                                     // Converts the raw SQLite value, for example a Guid stored as
                                     // text, to the property type before setting it.
                                     object val = TypeHelper.ChangeType(r[fld], prop.PropertyType);
-                                    prop.SetValue(type, val, null);
+                                    prop.SetValue(entity, val, null);
                                 }
                                 catch (Exception)
                                 {
@@ -366,7 +366,7 @@ namespace RalreRix.LocalDatabase
                                 }
                             }
 
-                            entityList.Add(type);
+                            entityList.Add(entity);
                         }
                     }
 

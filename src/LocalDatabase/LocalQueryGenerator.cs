@@ -396,12 +396,12 @@ namespace RalreRix.LocalDatabase
                 createTableSql = String.Empty;
                 createTableSql += "Create Table " + QuoteIdentifier(tableName) + " (";
 
-                SqlTypeHelper sthelper = new SqlTypeHelper();
+                SqlTypeHelper sqlTypeHelper = new SqlTypeHelper();
                 foreach(DataRow c in columns.Rows)
                 {
                     // Each column is followed by ", ", so the trailing two characters are always
                     // surplus.
-                    createTableSql += QuoteIdentifier(c["ColumnName"].ToString()) + " " + sthelper.TransformSqlServerTypeToSqliteType(c["DataType"].ToString()) + ", ";
+                    createTableSql += QuoteIdentifier(c["ColumnName"].ToString()) + " " + sqlTypeHelper.TransformSqlServerTypeToSqliteType(c["DataType"].ToString()) + ", ";
                 }
 
                 // Drops the last ", ". A table name always has at least one row, so there is
