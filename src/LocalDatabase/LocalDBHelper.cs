@@ -5,6 +5,7 @@ using System.Data;
 using System.Reflection;
 
 using RalreRix.Entities;
+using RalreRix.Enums;
 using DallatroUtils;
 
 namespace RalreRix.LocalDatabase
@@ -108,9 +109,9 @@ namespace RalreRix.LocalDatabase
 
                             cmd.ExecuteNonQuery();
                             cmd.Parameters.Clear();
-                            // Action is 1 on both branches, so a Sync row cannot tell an insert
+                            // Action is Save on both branches, so a Sync row cannot tell an insert
                             // from an update.
-                            sync.Action = 1;
+                            sync.Action = (int)SyncActionEnum.Save;
                         }
                         else
                         {
@@ -121,7 +122,7 @@ namespace RalreRix.LocalDatabase
 
                             cmd.ExecuteNonQuery();
                             cmd.Parameters.Clear();
-                            sync.Action = 1;
+                            sync.Action = (int)SyncActionEnum.Save;
                         }
 
                         // SaveSync opens its own connection after this write is done. If SaveSync
@@ -412,7 +413,7 @@ namespace RalreRix.LocalDatabase
                             sync.ActionTime = DateTime.Now.Ticks;
                             sync.ActionUserId = this.UserId;
                             sync.ActionUserDeviceId = this.DeviceId;
-                            sync.Action = -1;
+                            sync.Action = (int)SyncActionEnum.Delete;
                             SaveSync(sync);
                         }
                     }
