@@ -28,9 +28,7 @@ namespace RalreRix.Entities
         public LocationContract ToContract()
         {
             IMapper mapper = new MapperConfiguration(cfg => cfg.CreateMap<Location, LocationContract>()).CreateMapper();
-            LocationContract contract = mapper.Map<Location, LocationContract>(this);
-
-            return contract;
+            return mapper.Map<Location, LocationContract>(this);
         }
     }
 }

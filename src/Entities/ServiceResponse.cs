@@ -17,9 +17,7 @@ namespace RalreRix.Entities
         public ServiceResponseContract ToContract()
         {
             IMapper mapper = new MapperConfiguration(cfg => cfg.CreateMap<ServiceResponse, ServiceResponseContract>()).CreateMapper();
-            ServiceResponseContract response = mapper.Map<ServiceResponse, ServiceResponseContract>(this);
-
-            return response;
+            return mapper.Map<ServiceResponse, ServiceResponseContract>(this);
         }
     }
 }

@@ -56,9 +56,7 @@ namespace RalreRix.Entities
         public SyncContract ToContract()
         {
             IMapper mapper = new MapperConfiguration(cfg => cfg.CreateMap<Sync, SyncContract>()).CreateMapper();
-            SyncContract contract = mapper.Map<Sync, SyncContract>(this);
-
-            return contract;
+            return mapper.Map<Sync, SyncContract>(this);
         }
     }
 }

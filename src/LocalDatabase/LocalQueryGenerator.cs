@@ -360,10 +360,9 @@ namespace RalreRix.LocalDatabase
         {
             // Always builds a plain insert with generateSync false, so writing a LocalSync row
             // never schedules another sync row.
-            LocalQueryGenerator gen = new LocalQueryGenerator();
             // The column order here is the LocalSync column order the insert will name; ActionTime
             // is local time in ticks, so rows order by when they were queued on this machine.
-            return gen.GenerateInsert("LocalSync", new SQLiteParameter[5]{
+            return this.GenerateInsert("LocalSync", new SQLiteParameter[5]{
                 new SQLiteParameter("@ActionTable", actionTable),
                 new SQLiteParameter("@ActionColumn", actionColumn),
                 new SQLiteParameter("@ActionValue", actionValue),
